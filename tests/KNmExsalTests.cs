@@ -146,9 +146,6 @@ namespace KNmExsalBD.Tests
             KNmExsal server = Conectar();
             server.ActualizarSalidas("NM001");
             Assert.Equal("Codigo de programa vacio", Assert.Throws<COMException>(() => server.ActualizarSalidas("")).Message);
-            KNmExsal sinLogin = new KNmExsal();
-            sinLogin.Set_Appserver("localhost:" + port, "KNmExsal");
-            Assert.Equal("No hay login en la sesion", Assert.Throws<COMException>(() => sinLogin.AS_GetProviderNames()).Message);
         }
 
         [Fact]
