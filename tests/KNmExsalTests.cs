@@ -1,9 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using KNmExsalBD;
 using KNmExsalWCF;
 using Xunit;
@@ -64,6 +66,9 @@ namespace KNmExsalBD.Tests
             string error;
             Assert.Equal(1, server.ProgramLogin(new object[] { "", "clave" }, out dataOut, out error));
             Assert.Equal("Usuario vacio, login rechazado", error);
+            // Sin la sesion con el servidor el login no se da por bueno
+            Reiniciar();
+            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
         }
 
         [Fact]
@@ -75,6 +80,15 @@ namespace KNmExsalBD.Tests
             Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("Aplicar", Encoding.UTF8.GetBytes("1;Ana"), -1, out errores, ref ownerData));
             Assert.Equal(0, errores);
             Assert.Equal("1;Ana", Registros(server, "Aplicar", -1, out recs));
+            // El servidor tarda mas que el tiempo de espera del cliente y aplica el delta despues: no se envia otra vez
+            ((IContextChannel)typeof(KNmExsal).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
+            Thread ocupado = new Thread(() => { lock (typeof(Servidor).GetField("registros", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)) Thread.Sleep(3000); });
+            ocupado.Start();
+            Thread.Sleep(200);
+            Assert.Contains(Inactividad, Assert.Throws<COMException>(() => server.AS_ApplyUpdates("Aplicar", "2;Luis", -1, out errores, ref ownerData)).Message);
+            ocupado.Join();
+            Thread.Sleep(500);
+            Assert.Equal("1;Ana\n2;Luis", Registros(server, "Aplicar", -1, out recs));
         }
 
         [Fact]
@@ -195,6 +209,8 @@ namespace KNmExsalBD.Tests
             Reiniciar();
             object dataOut;
             string error;
+            // En Mono la sesion caida llega como TimeoutException: la sentencia no se repite, y la siguiente va por la nueva sesion
+            Assert.Contains(Inactividad, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Reiniciar();
             Assert.Contains(Inactividad, Assert.Throws<COMException>(() => server.Generic(new object[0], out dataOut)).Message);

@@ -93,14 +93,10 @@ namespace KNmExsalBD
                 else
                     return obl; ; 
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException tex)
             {
                 this.InicializaServer();
-                object obl = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obl == null)
-                    return System.DBNull.Value;
-                else
-                    return obl; 
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -322,13 +318,13 @@ namespace KNmExsalBD
             {
                 p_data_out = 0;
                 p_txtError=fex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException tex)
             {
                 p_data_out = 0;
                 p_txtError=tex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -564,10 +560,7 @@ namespace KNmExsalBD
             catch (System.TimeoutException tex)
             {
                this.InicializaServer();
-               pdata_in = (object[])pDataIN;
-               idevol = this.com.EjecutarSQL(pdata_in, out pdata_out, out pStError);
-               pDataOUT = pdata_out;
-               return idevol;
+               throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
