@@ -4,7 +4,7 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Crea el canal WCF (net.tcp, con sesion) hacia el servidor KNmExsal
+    /// Crea el canal WCF (net.tcp, con sesion y seguridad de transporte) hacia el servidor KNmExsal
     /// </summary>
     /// <typeparam name="T">Contrato del servicio</typeparam>
     public class ServiceWrapper<T>
@@ -18,7 +18,7 @@ namespace KactusDiscovery
         /// <param name="instance">Nombre de Instancia del Servidor KNmExsal</param>
         public ServiceWrapper(string machine, string instance)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + machine + "/" + instance));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + machine + "/" + instance));
             this.Channel = factory.CreateChannel();
         }
     }

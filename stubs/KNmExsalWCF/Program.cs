@@ -26,7 +26,7 @@ namespace KNmExsalWCF
         public static ServiceHost Abrir(int port, string instance)
         {
             ServiceHost host = new ServiceHost(typeof(Servidor));
-            host.AddServiceEndpoint(typeof(IKNmExsalWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/" + instance);
+            host.AddServiceEndpoint(typeof(IKNmExsalWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + port + "/" + instance);
             ServiceDebugBehavior debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();
             if (debug == null)
                 host.Description.Behaviors.Add(debug = new ServiceDebugBehavior());
