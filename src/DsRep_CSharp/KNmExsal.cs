@@ -30,7 +30,7 @@ namespace KNmExsalBD
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_maquina, g_instancia);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw (new COMException(g_Txterror));
@@ -41,22 +41,22 @@ namespace KNmExsalBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_maquina;
+        private string g_instancia;
 
 
         #region IKNmExsal Members
         /// <summary>
         /// Establece el acceso al servidor KNmExsal
         /// </summary>
-        /// <param name="valueA">Nombre del maquina del Servidor KNmExsal</param>
-        /// <param name="valueB">Nombre de Instancia del Servidor KNmExsal</param>
+        /// <param name="pStMaquina">Nombre del maquina del Servidor KNmExsal</param>
+        /// <param name="pStInstancia">Nombre de Instancia del Servidor KNmExsal</param>
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStMaquina, string pStInstancia)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            this.com = new ServiceWrapper<IKNmExsalWCF>(valueA, valueB).Channel;
+            this.g_maquina = pStMaquina;
+            this.g_instancia = pStInstancia;
+            this.com = new ServiceWrapper<IKNmExsalWCF>(pStMaquina, pStInstancia).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
