@@ -20,7 +20,7 @@ namespace KNmExsalBD
     public class KNmExsal : IDisposable, KNmExsalBD.IKNmExsal, IAppServer       
     {
         private IKNmExsalWCF com;
-        private static readonly string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private static readonly string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmExsal()
         {
@@ -96,7 +96,7 @@ namespace KNmExsalBD
             catch (System.TimeoutException tex)
             {
                 this.InicializaServer();
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -183,7 +183,7 @@ namespace KNmExsalBD
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -208,7 +208,7 @@ namespace KNmExsalBD
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -233,7 +233,7 @@ namespace KNmExsalBD
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -258,7 +258,7 @@ namespace KNmExsalBD
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -283,7 +283,7 @@ namespace KNmExsalBD
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -363,11 +363,11 @@ namespace KNmExsalBD
             }
             catch (System.ServiceModel.CommunicationException fex)
             {
-                throw new COMException(fex.GetType().FullName + Message);
+                throw new COMException(fex.GetType().FullName + MensajeInactividad);
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName+Message);
+                throw new COMException(tex.GetType().FullName+MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -390,11 +390,11 @@ namespace KNmExsalBD
             }
             catch (System.ServiceModel.CommunicationException fex)
             {
-                throw new COMException(fex.GetType().FullName +"  " + Message);
+                throw new COMException(fex.GetType().FullName +"  " + MensajeInactividad);
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  "+ Message);
+                throw new COMException(tex.GetType().FullName + "  "+ MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -419,11 +419,11 @@ namespace KNmExsalBD
             }
             catch (System.ServiceModel.CommunicationException fex)
             {
-                throw new COMException(fex.GetType().FullName +"  " +Message);
+                throw new COMException(fex.GetType().FullName +"  " +MensajeInactividad);
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -454,11 +454,11 @@ namespace KNmExsalBD
             }
             catch (System.ServiceModel.CommunicationException fex)
             {
-                throw new COMException(fex.GetType().FullName +"  " +Message);
+                throw new COMException(fex.GetType().FullName +"  " +MensajeInactividad);
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName +"  " + Message);
+                throw new COMException(tex.GetType().FullName +"  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -486,11 +486,11 @@ namespace KNmExsalBD
             }
             catch (System.ServiceModel.CommunicationException fex)
             {
-                throw new COMException(fex.GetType().FullName + "  " +Message);
+                throw new COMException(fex.GetType().FullName + "  " +MensajeInactividad);
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  " +Message);
+                throw new COMException(tex.GetType().FullName + "  " +MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -516,11 +516,11 @@ namespace KNmExsalBD
             }
             catch (System.ServiceModel.CommunicationException fex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(fex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException tex)
             {
-                throw new COMException(tex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -560,7 +560,7 @@ namespace KNmExsalBD
             catch (System.TimeoutException tex)
             {
                this.InicializaServer();
-               throw new COMException(tex.GetType().FullName + Message);
+               throw new COMException(tex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
