@@ -77,7 +77,7 @@ namespace KNmExsalBD
                 if (obl == null)
                     return System.DBNull.Value;
                 else
-                    return obl; ;
+                    return obl;
 
             }
             catch (System.ServiceModel.FaultException  ex)
@@ -91,7 +91,7 @@ namespace KNmExsalBD
                 if (obl == null)
                     return System.DBNull.Value;
                 else
-                    return obl; ; 
+                    return obl;
             }
             catch (System.TimeoutException tex)
             {
@@ -117,7 +117,7 @@ namespace KNmExsalBD
 
             object[] param;
 
-            if (Params is object[] && !(Params is DBNull))       
+            if (Params is object[])
                 param= (object[])Params;
              else 
             {
@@ -376,7 +376,7 @@ namespace KNmExsalBD
         }
 
         /// <summary>
-        /// Metodo que devuleve la fecha del servidor
+        /// Metodo que devuelve la fecha del servidor
         /// </summary>
         public System.DateTime BuscarFechaServidor()
         {
